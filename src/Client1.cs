@@ -30,15 +30,15 @@ namespace ConsoleApplication4
                 try
                 {
                     // A new connection is opened on every pass, before the input is read, even
-                    // when the input turns out to be a local command. If it fails, tcpc keeps the
-                    // client from the previous pass, and later calls on it fall through to the
-                    // outer catch.
+                    // when the input turns out to be a local command. If it fails, tcpc is cleared,
+                    // so a send ends in the error messages below or the outer catch.
                     tcpc = new TcpClient("localhost", port);
                         
                 }
                 catch 
                 {
                     Console.WriteLine("Problem opening TCP Client");
+                    tcpc = null;
                 }
                 // Reset on every pass so the wait loop below runs again for each sent command.
                 readData = false;

@@ -142,5 +142,17 @@ namespace ConsoleApplication4
             t.send("n");
             t.ended();
         }
+
+        [Fact]
+        public void failed_connect_leaves_no_old_client()
+        {
+            using var a = agent();
+            using var t = tool();
+            a.Dispose();
+            t.send("cfg", "Problem opening TCP Client");
+            t.send("1", "Do you want to try Again? [y/n]: ");
+            t.send("n");
+            t.ended();
+        }
     }
 }
