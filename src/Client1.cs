@@ -47,9 +47,9 @@ namespace ConsoleApplication4
                     getdata(); //get data from command line 
                     switch (checkcmd()) //check if the entered data maps to known commands ex. cfg, exit etc
                     {
-                        // This path sends nothing and leaves this pass's client open; the next
-                        // pass replaces it.
-                        case 1: continue;  // go to wait for new command
+                        // This path sends nothing and closes this pass's client; the next
+                        // pass opens its own.
+                        case 1: if (tcpc != null) tcpc.Close(); continue;  // go to wait for new command
                         case 2: quit = true; break; // exit
                         default: //String probably meant for execution on the remote machine send to the remote machine to execute and wait until result is returned
                             // Wire format is the password, which always ends in '&', followed by
@@ -58,6 +58,7 @@ namespace ConsoleApplication4
                             try
                             {
                                 nts = tcpc.GetStream();
+                                nts.ReadTimeout = 10000; // an agent that never replies ends in the outer catch
                             }
                             catch 
                             {
@@ -75,11 +76,10 @@ namespace ConsoleApplication4
 
                             if (readData) Console.WriteLine("OOps readdata still true"); // this shouldnt happen
                             if (!nts.CanRead) Console.WriteLine("OOPS nts cannot read");
-                            // Busy-polls until the first chunk arrives and reads only once. A
-                            // reply longer than 1028 bytes, or split across packets, is shown only
-                            // up to the first chunk.
+                            // Waits for the first chunk and reads only once. A reply longer than
+                            // 1028 bytes, or split across packets, is shown only up to the first
+                            // chunk; an agent that closes without replying gives an empty line.
                             while (!readData && nts.CanRead) // wait while connection can receive data - probably answer from remote machine
-                                if (nts.DataAvailable)  // data actually available to be read
                                 {
                                     Byte[] dat = new Byte[1028]; // buffer to hold received data
                                     int len = nts.Read(dat, 0, 1028); //read into the buffer
@@ -116,7 +116,8 @@ namespace ConsoleApplication4
                 {
                     // Every exception from the try lands here, including a non-numeric port from
                     // changeport and null input at end of stream. Answering anything else stops
-                    // the tool.
+                    // the tool. This pass's client is closed first.
+                    if (tcpc != null) tcpc.Close();
                     Console.WriteLine("Could not Connect to server because " + e.ToString()); 
                     Console.Write("Do you want to try Again? [y/n]: ");
                     String conti = Console.ReadLine();
@@ -220,7 +221,7 @@ namespace ConsoleApplication4
             }
             try
             {
-                // This connection is replaced by the one opened at the start of the next pass.
+                // This connection is closed when the command returns; the next pass opens its own.
                 tcpc = new TcpClient("localhost", port);
             }
             catch

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -34,13 +37,13 @@ namespace ConsoleApplication4
 
             public string Text { get { lock (output) return output.ToString(); } }
 
-            // Waits up to 10 seconds for the text to appear after the given position.
-            public void wait(string text, int from = 0)
+            // Waits up to 10 seconds, or the given time, for the text to appear after the given position.
+            public void wait(string text, int from = 0, int ms = 10000)
             {
                 var sw = Stopwatch.StartNew();
                 while (Text.IndexOf(text, from) < 0)
                 {
-                    if (sw.ElapsedMilliseconds > 10000) Assert.Fail("No '" + text + "' in:\n" + Text);
+                    if (sw.ElapsedMilliseconds > ms) Assert.Fail("No '" + text + "' in:\n" + Text);
                     Thread.Sleep(20);
                 }
             }
@@ -88,6 +91,40 @@ namespace ConsoleApplication4
             t.send("1", "Agent stand-in 1.0");
             Assert.Contains("Sending:None&1", t.Text);
             t.send("2", "ERROR: Unknown command.");
+        }
+
+        [Fact]
+        public void agent_that_closes_or_never_replies_ends_the_wait()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 1248);
+            l.Start();
+            try
+            {
+                // Closes the connection that brings "None&1" without a reply, and holds the others.
+                new Thread(() =>
+                {
+                    var held = new List<TcpClient>();
+                    try
+                    {
+                        while (true)
+                        {
+                            var c = l.AcceptTcpClient();
+                            var dat = new byte[64];
+                            int len = c.GetStream().Read(dat, 0, dat.Length);
+                            if (Encoding.ASCII.GetString(dat, 0, len) == "None&1") c.Close(); else held.Add(c);
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+                using var t = tool();
+                t.send("1", "Enter Command to send");
+                int from = t.Text.Length;
+                t.send("2");
+                t.wait("Do you want to try Again? [y/n]: ", from, 20000);
+                t.send("n");
+                t.ended();
+            }
+            finally { l.Stop(); }
         }
 
         [Fact]
