@@ -23,7 +23,7 @@ namespace Stubs
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                // The tool leaves idle connections open, so each one gets its own thread.
+                // The tool holds a connection idle while it waits for input, so each one gets its own thread.
                 Thread t = new Thread(() => serve(client));
                 t.IsBackground = true;
                 t.Start();
