@@ -10,7 +10,7 @@ namespace ConsoleApplication4
         private string pass = "None&";
 
         private TcpClient tcpc;
-        private string name,cmd;
+        private string input,cmd;
         private NetworkStream nts=null;
         private bool readData=false;
 
@@ -54,7 +54,7 @@ namespace ConsoleApplication4
                         default: //String probably meant for execution on the remote machine send to the remote machine to execute and wait until result is returned
                             // Wire format is the password, which always ends in '&', followed by
                             // the command. For example "None&" + "1" gives "None&1".
-                            cmd = pass.ToString() + name.ToString(); // prepare the command to be sent to the remote machine
+                            cmd = pass.ToString() + input.ToString(); // prepare the command to be sent to the remote machine
                             try
                             {
                                 nts = tcpc.GetStream();
@@ -135,7 +135,7 @@ namespace ConsoleApplication4
         public void getdata()
         {
             Console.WriteLine("Enter Command to send");
-            name = Console.ReadLine();
+            input = Console.ReadLine();
         }
         private void printhelp()
         {
@@ -157,26 +157,26 @@ namespace ConsoleApplication4
         {
             // Matching ignores case but needs the exact word, so " cfg" with a space is sent to
             // the agent as a command.
-            if (name.ToLower().Equals("cfg"))
+            if (input.ToLower().Equals("cfg"))
             {
                 printcfg();
                 return 1;
             }
-            else if (name.ToLower().Equals("exit"))
+            else if (input.ToLower().Equals("exit"))
             {
                 return 2;
             }
-            else if (name.ToLower().Equals("port"))
+            else if (input.ToLower().Equals("port"))
             {
                 changeport();
                 return 1;
             }
-            else if (name.ToLower().Equals("pass"))
+            else if (input.ToLower().Equals("pass"))
             {
                 changepass();
                 return 1;
             }
-            else if (name.ToLower().Equals("help"))
+            else if (input.ToLower().Equals("help"))
             {
                 printhelp();
                 return 1;
