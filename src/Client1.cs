@@ -18,7 +18,7 @@ namespace ConsoleApplication4
         static void Main(string[] args)
         {
             // All work runs inside the constructor, so Main returns when the command loop ends.
-            Client1 d = new Client1();
+            new Client1();
         }
 
         private Client1()
@@ -54,7 +54,7 @@ namespace ConsoleApplication4
                         default: //String probably meant for execution on the remote machine send to the remote machine to execute and wait until result is returned
                             // Wire format is the password, which always ends in '&', followed by
                             // the command. For example "None&" + "1" gives "None&1".
-                            cmd = pass.ToString() + input.ToString(); // prepare the command to be sent to the remote machine
+                            cmd = pass + input; // prepare the command to be sent to the remote machine
                             try
                             {
                                 nts = tcpc.GetStream();
@@ -85,7 +85,7 @@ namespace ConsoleApplication4
                                     int len = nts.Read(dat, 0, 1028); //read into the buffer
                                     String answer = Encoding.ASCII.GetString(dat, 0, len); //convert it to readable string
                                     // Only trailing spaces are trimmed; trailing newlines stay.
-                                    Console.WriteLine(answer.TrimEnd(' ',' ',' ')); //print it without trailing spaces
+                                    Console.WriteLine(answer.TrimEnd(' ')); //print it without trailing spaces
                                     readData = true; // stop waiting once read
                                 }
 
